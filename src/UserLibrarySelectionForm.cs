@@ -414,7 +414,7 @@ public partial class UserLibrarySelectionForm : Form
                     // The stamp stores the newest source file time as text. Checking compares this
                     // exact text, so a change of the format string makes every stored stamp look
                     // out of date.
-                    string sLocalFileDateTime = dt.ToString("dd.M.yyyy HH:mm:ss");
+                    string sLocalFileDateTime = dt.ToString("d.M.yyyy HH:mm:ss");
 
                     // We have it so we can eventually compare online attributes with current stored on file system...
                     string lastUpdateFilePath = Path.Combine(destFullPath, "lastUpdateDateTimeInfo.txt");
@@ -762,7 +762,7 @@ public partial class UserLibrarySelectionForm : Form
         string returnVal = folder;
 
         // File is common for all applications - rewrite key for all applications!
-        bIsCommon = subFolder.EndsWith(@"\Common");
+        bIsCommon = subFolder.EndsWith(@"\Common") || subFolder.EndsWith(Path.DirectorySeparatorChar + "Common");
 
         // Which key?
         if (bIsCommon)
@@ -914,14 +914,13 @@ public partial class UserLibrarySelectionForm : Form
 
             switch (result)
             {
-                // Yes maps to button1 "Keep existing" yet returns doReplace, and No maps to
-                // "Replace" yet returns doNotReplace. Any result other than Yes or No, including a
-                // closed window, becomes cancel.
+                // Yes is button1 "Keep existing" and No is button2 "Replace". Any result other than
+                // Yes or No, including a closed window, becomes cancel.
                 case DialogResult.Yes:
-                    retval = FSUtils.FileReplaceAction.doReplace;
+                    retval = FSUtils.FileReplaceAction.doNotReplace;
                     break;
                 case DialogResult.No:
-                    retval = FSUtils.FileReplaceAction.doNotReplace;
+                    retval = FSUtils.FileReplaceAction.doReplace;
                     break;
                 case DialogResult.Cancel:
                 default:
