@@ -726,6 +726,11 @@ public partial class UserLibrarySelectionForm : Form
         // set and forget
         Enabled = false;
 
+        // On the first run the dialog closes after any OK, successful or not, and from then on
+        // closing is allowed: before DialogResult is set, as under Mono that closes at once.
+        bool bFirstRun = !this.bAllowCancel;
+        this.bAllowCancel = true;
+
         if (CopyUserLibrary())
         {
             this.DialogResult = DialogResult.OK;
@@ -733,18 +738,15 @@ public partial class UserLibrarySelectionForm : Form
         else
         {
             // user select some library on first run? - oh man that's unbelievable.. isn't it ;)...
-            if (!this.bAllowCancel)
+            if (bFirstRun)
                 this.DialogResult = DialogResult.Cancel;
         }
 
         Enabled = true;
 
-        // On the first run the dialog closes after any OK, successful or not, and from then on
-        // closing is allowed.
-        if (!this.bAllowCancel)
+        if (bFirstRun)
         {
             // We can now close this dialog
-            this.bAllowCancel = true;
             this.Close();
         }
     }

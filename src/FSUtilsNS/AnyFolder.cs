@@ -65,15 +65,16 @@ namespace FSUtilsNS
             return Regex.IsMatch(name, "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
         }
 
-        // The names of the folders, or files, directly in path; "nohidden" leaves hidden ones out
-        // (entries of an archive carry no hidden flag).
+        // The names of the folders, or files, directly in path, a folder's in name order as Windows
+        // lists them; "nohidden" leaves hidden ones out (entries of an archive carry no hidden flag).
         IEnumerable<string> Names(string path, bool folders, string attrFilter)
         {
             if (zip == null)
             {
                 DirectoryInfo dir = new DirectoryInfo(FullPath(path));
                 FileSystemInfo[] items = folders ? (FileSystemInfo[])dir.GetDirectories() : dir.GetFiles();
-                return items.Where(i => attrFilter != "nohidden" || (i.Attributes & FileAttributes.Hidden) == 0).Select(i => i.Name);
+                return items.Where(i => attrFilter != "nohidden" || (i.Attributes & FileAttributes.Hidden) == 0).Select(i => i.Name)
+                    .OrderBy(name => name, StringComparer.OrdinalIgnoreCase);
             }
 
             string prefix = ZipName(path);

@@ -15,9 +15,9 @@ static class Program
 {
     static int Main(string[] args)
     {
-        bool uninstall = args.Contains("/u");
-        string exe = Path.GetFullPath(args.Last(a => !a.StartsWith("/")));
-        string[] parameters = args.Where(a => a.StartsWith("/") && a != "/u").Concat(new[] { "/assemblypath=" + exe }).ToArray();
+        string[] options = args.Take(args.Length - 1).ToArray();
+        string exe = Path.GetFullPath(args.Last());
+        string[] parameters = options.Where(a => a != "/u").Concat(new[] { "/assemblypath=" + exe }).ToArray();
 
         foreach (Type type in Assembly.LoadFrom(exe).GetTypes())
         {
@@ -27,7 +27,7 @@ static class Program
 
             Installer installer = (Installer)Activator.CreateInstance(type);
             installer.Context = new InstallContext(null, parameters);
-            MethodInfo step = type.GetMethod(uninstall ? "OnBeforeUninstall" : "OnAfterInstall", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo step = type.GetMethod(options.Contains("/u") ? "OnBeforeUninstall" : "OnAfterInstall", BindingFlags.Instance | BindingFlags.NonPublic);
             step.Invoke(installer, new object[] { new Hashtable() });
         }
         return 0;
