@@ -117,7 +117,7 @@ namespace FSUtilsNS
             return name == "" || zip.Entries.Any(e => ZipName(e.FullName).StartsWith(name + "/"));
         }
 
-        public bool FileExists(string path)
+        internal bool FileExists(string path)
         {
             return zip == null ? File.Exists(FullPath(path)) : zip.Entries.Any(e => ZipName(e.FullName) == ZipName(path));
         }
@@ -148,7 +148,7 @@ namespace FSUtilsNS
             return result;
         }
 
-        public Stream OpenRead(string path)
+        internal Stream OpenRead(string path)
         {
             return zip != null ? ZipEntry(path).Open() : File.OpenRead(FullPath(path));
         }

@@ -12,7 +12,6 @@ namespace VdcUi
 
         public static bool Visible
         {
-            get { return waitForm != null; }
             set
             {
                 if (value && waitForm == null)
