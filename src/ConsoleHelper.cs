@@ -216,7 +216,9 @@ public class VdcInstaller : System.Configuration.Install.Installer
         // A non-null target directory is what makes LMain attach its dialog to the setup window.
         string targetdir = System.IO.Path.GetDirectoryName(this.Context.Parameters["assemblypath"]);
         Program prog = new Program();
-        prog.LMain(applyArgs.ToArray(), targetdir);
+        // A failed update fails the install with its queued error; a dialog left without a copy queues none.
+        if (prog.LMain(applyArgs.ToArray(), targetdir) != 0 && ConsoleHelper.msgQueue != "")
+            throw new System.Configuration.Install.InstallException(ConsoleHelper.msgQueue);
     }
 
     protected override void OnBeforeUninstall(System.Collections.IDictionary savedState)

@@ -15,6 +15,8 @@ partial class UserLibrarySelectionForm
         {
             components.Dispose();
         }
+        if (disposing && (copyFromFs != null))
+            copyFromFs.Dispose();
         base.Dispose(disposing);
     }
 

@@ -320,11 +320,13 @@ public partial class UserLibrarySelectionForm : Form
         // under /all, or when no source folder was found.
         bUIPromptIsNeeded = true;
 
+        string userLibrary = this.userLibrary;
+
         // What we want to copy?
         bool bForceAll = CommandLineSwitchEnabled("all");
 
-        // The /all switch clears the selected library so that GetFoldersToCopy returns every
-        // folder.
+        // The /all switch clears the library name used here, not the selected one, so that
+        // GetFoldersToCopy returns every folder.
         if (bForceAll)
         {
             // We already know that we should copy - so force try to copy...
@@ -795,6 +797,7 @@ public partial class UserLibrarySelectionForm : Form
 
         // What we want to copy?
         bool bForceAll = CommandLineSwitchEnabled("all");
+        string userLibrary = bForceAll ? "" : this.userLibrary;
 
         // Try to grab Locations for the product
         if (copyFromFs == null)
@@ -838,7 +841,8 @@ public partial class UserLibrarySelectionForm : Form
 
                 // The first failed folder stops all copying. In that case texture and sound paths
                 // and stamps are not updated.
-                if (!FSUtils.CopyFiles(copyFromFs, new FSUtilsNS.AnyFolder(destFullPath, FileMode.Open), sourceFullPath, destFullPath + @"\", "nohidden"))
+                using (FSUtilsNS.AnyFolder destFs = new FSUtilsNS.AnyFolder(destFullPath, FileMode.Open))
+                if (!FSUtils.CopyFiles(copyFromFs, destFs, sourceFullPath, destFullPath + @"\", "nohidden"))
                 {
                     // There was problem on copying - break out
                     bOk = false;
@@ -911,6 +915,7 @@ public partial class UserLibrarySelectionForm : Form
             form.SetDialogStartPosition(this);
 
             DialogResult result = form.ShowDialog();
+            form.Dispose();
 
             FSUtils.FileReplaceAction retval = FSUtils.FileReplaceAction.doNotReplace;
 
@@ -936,7 +941,7 @@ public partial class UserLibrarySelectionForm : Form
         }
 
         // We are not yet in last file, so just check dates...
-        if (sourceattr.LastWriteTime > targetattr.LastWriteTime)
+        if (sourceattr.LastWriteTime >= targetattr.LastWriteTime)
             return FSUtils.FileReplaceAction.doNotReplace;
 
         // Ok we are about to replace so we should add our file to files2replacer

@@ -32,7 +32,7 @@ namespace ModBuilder
                         ConsoleHelper.LogMsg("Updating user library '" + form.userLibrary + "...   ");
                         if (!form.CopyUserLibrary())                                {
                             ConsoleHelper.LogMsgLine("Error updating user library.");
-                            // Returns without Ending, so queued messages are never shown.
+                            // Returns without Ending: only the installer shows the queued messages.
                             return -2;
                         }
                         ConsoleHelper.LogMsgLine("ok.");
