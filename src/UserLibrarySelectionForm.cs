@@ -1023,7 +1023,7 @@ public partial class UserLibrarySelectionForm : Form
 
     private void listBoxLibraries_SelectedIndexChanged(object sender, EventArgs e)
     {
-        bool bDbUpdate = false;
+        bool bUpToDate = false;
 
         // Reset library...
         this.userLibrary = (string)listBoxLibraries.SelectedItem;
@@ -1034,14 +1034,14 @@ public partial class UserLibrarySelectionForm : Form
         if (!String.IsNullOrEmpty(this.userLibrary))
         {
             // Check if library should be updated
-            bool bLibraryShouldBeUpdated = true;
+            bool bUIPromptIsNeeded = true;
 
             // The label reports "was copied from newest template" only when the stamp check
             // passes. Any false result, including a missing stamp, shows "should be updated."
-            if (GetIsCurrentUserLibraryLatest(ref bLibraryShouldBeUpdated))
-                bDbUpdate = true;
+            if (GetIsCurrentUserLibraryLatest(ref bUIPromptIsNeeded))
+                bUpToDate = true;
         }
 
-        labelLibraryState.Text = string.Format("{0} user library {1}", this.userLibrary, !bDbUpdate ? "should be updated." : "was copied from newest template");
+        labelLibraryState.Text = string.Format("{0} user library {1}", this.userLibrary, !bUpToDate ? "should be updated." : "was copied from newest template");
     }
 }

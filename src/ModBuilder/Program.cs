@@ -20,15 +20,15 @@ namespace ModBuilder
             {
                 if (ConsoleHelper.bNoOkPrompt)
                 {
-                    bool   isLatest = false;
-                    // In auto mode the library is copied only when the check fails and isLatest is
-                    // false. A failed check with isLatest true falls through to the dialog.
-                    if (form.GetIsCurrentUserLibraryLatest(ref isLatest))  {
+                    bool   bUIPromptIsNeeded = false;
+                    // In auto mode the library is copied only when the check fails and no prompt is
+                    // needed. A failed check that needs the prompt falls through to the dialog.
+                    if (form.GetIsCurrentUserLibraryLatest(ref bUIPromptIsNeeded))  {
                         ConsoleHelper.LogMsgLine("Current user library '" + form.userLibrary + "' is up-to-date, nothing special is needed.");
                         ConsoleHelper.Ending();
                         return 0;
                     }
-                    if (!isLatest) {
+                    if (!bUIPromptIsNeeded) {
                         ConsoleHelper.LogMsg("Updating user library '" + form.userLibrary + "...   ");
                         if (!form.CopyUserLibrary())                                {
                             ConsoleHelper.LogMsgLine("Error updating user library.");
