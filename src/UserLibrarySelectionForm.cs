@@ -183,16 +183,16 @@ public partial class UserLibrarySelectionForm : Form
 
     private string GetUserTemplateSourcePath(string userLibrary)
     {
-        string destPath = "";
+        string sourcePath = "";
 
         // In the development layout the manufacturer folder is the source, whatever library is
         // selected.
         if (bDevelopmentFolderStructure)
-            destPath = Path.Combine(userTemplatePath, VdcCommon.ApplicationFeatures.Instance.ApplicationManufacturer);
+            sourcePath = Path.Combine(userTemplatePath, VdcCommon.ApplicationFeatures.Instance.ApplicationManufacturer);
         else
-            destPath = Path.Combine(userTemplatePath, userLibrary);
+            sourcePath = Path.Combine(userTemplatePath, userLibrary);
 
-        return destPath;
+        return sourcePath;
     }
 
     private string GetDestinationPath(string userLibrary)
@@ -620,17 +620,17 @@ public partial class UserLibrarySelectionForm : Form
                     continue;
 
 
-                foreach (string file in copyFromFs.GetFolderList(sourceFullPath, "*", System.IO.SearchOption.AllDirectories, ""))
+                foreach (string subFolder in copyFromFs.GetFolderList(sourceFullPath, "*", System.IO.SearchOption.AllDirectories, ""))
                 {
                     foreach (string check in new[] {@"Sounds", @"Textures"})
                     {
-                        if (file.EndsWith(check, StringComparison.InvariantCultureIgnoreCase))
+                        if (subFolder.EndsWith(check, StringComparison.InvariantCultureIgnoreCase))
                         {
                             // We add / remove from this folder...
-                            RegistryKey sounds = null;
+                            RegistryKey pathKey = null;
 
                             // Ok maybe value should be added - lets get value...
-                            string sFullFolderPath = Path.Combine(destFullPath, file);
+                            string sFullFolderPath = Path.Combine(destFullPath, subFolder);
                             bool bLetMeAdd = bToAdd;
 
                             // First check that cache does not contains already all we need...
@@ -639,21 +639,21 @@ public partial class UserLibrarySelectionForm : Form
                                 // where to add?
                                 string regPath = check.Substring(0, check.Length - 1) + "Path";
 
-                                if (!RegistryHelper.OpenApplicationRegKey(ref sounds, regPath, false))
+                                if (!RegistryHelper.OpenApplicationRegKey(ref pathKey, regPath, false))
                                     continue;
 
                                 // Put to cache..
-                                keys[check] = sounds;
+                                keys[check] = pathKey;
                             }
                             else
                             {
-                                sounds = keys[check];
+                                pathKey = keys[check];
                             }
 
                             // Prepare search name
                             int size = 0;
 
-                            List<string> valueNames = sounds.GetValueNames().ToList();
+                            List<string> valueNames = pathKey.GetValueNames().ToList();
 
                             // Values are named "00", "01", and so on. After sorting, the first gap
                             // found in that sequence, or the next number, becomes the name for a
@@ -672,7 +672,7 @@ public partial class UserLibrarySelectionForm : Form
                                     size++;
                                 }
 
-                                string value = sounds.GetValue(valueName, "") as string;
+                                string value = pathKey.GetValue(valueName, "") as string;
 
                                 // Path comparison ignores case. A match either blocks a duplicate
                                 // add or deletes the entry when removing.
@@ -688,7 +688,7 @@ public partial class UserLibrarySelectionForm : Form
                                         // Remove: Delete!
                                         try
                                         {
-                                            sounds.DeleteValue(valueName);
+                                            pathKey.DeleteValue(valueName);
                                         }
                                         catch { }
                                     }
@@ -698,7 +698,7 @@ public partial class UserLibrarySelectionForm : Form
                             if (bLetMeAdd)
                             {
                                 // toAdd
-                                sounds.SetValue(size.ToString("D2"), sFullFolderPath);
+                                pathKey.SetValue(size.ToString("D2"), sFullFolderPath);
                             }
                         }
                     }
