@@ -147,7 +147,7 @@ public static class ConsoleHelper
 
         try
         {
-            var h = Process.GetProcessesByName("msiexec").Where(p => p.MainWindowHandle != (IntPtr)0).Select(p => p.MainWindowHandle).
+            var h = Process.GetProcessesByName("msiexec").Where(p => p.MainWindowHandle != IntPtr.Zero).Select(p => p.MainWindowHandle).
                 SingleOrDefault();
             if (h != IntPtr.Zero)
             {

@@ -52,7 +52,7 @@ public partial class UserLibrarySelectionForm : Form
     public UserLibrarySelectionForm()
     {
         // Get path to current location (could be INSPCT from USER library or OTHER location)
-        userTemplatePath = System.IO.Path.GetDirectoryName((Assembly.GetExecutingAssembly().Location));
+        userTemplatePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         // Try to find folder which contains files which CAN BE USER LIBRARY (but it could be ZIP file if we are on release kit)
         string testPath = userTemplatePath + @"\..\"+VdcCommon.ApplicationFeatures.Instance.ApplicationName + "UserLibrary\\";
@@ -396,7 +396,7 @@ public partial class UserLibrarySelectionForm : Form
 
                 // Starts from the earliest DateTime so any real file time replaces it. A folder
                 // with no files stamps "1.1.0001 00:00:00".
-                DateTime dt = new DateTime(1, 1, 1);
+                DateTime dt = DateTime.MinValue;
                 string destFullPath = System.IO.Path.Combine(destPath, folder) + @"\";
                 string sourceFullPath = folder;
 
@@ -525,10 +525,8 @@ public partial class UserLibrarySelectionForm : Form
     private void UserLibrarySelectionForm_Load(object sender, EventArgs e)
     {
         // Add all "product" user library folders to listbox
-        List<string> libraries = new List<string>();
-
         // Make sure we are searching in correct folders (we need to distinguish between modeler / vit / vks user libraries) - as these folders are separated from each other
-        libraries = this.copyFromFs.GetFolderList(VdcCommon.ApplicationFeatures.Instance.ApplicationName, "*", System.IO.SearchOption.TopDirectoryOnly, "").ToList();
+        List<string> libraries = this.copyFromFs.GetFolderList(VdcCommon.ApplicationFeatures.Instance.ApplicationName, "*", System.IO.SearchOption.TopDirectoryOnly, "").ToList();
         
         // Select valid library
         int idx2Select = -1;
@@ -616,7 +614,7 @@ public partial class UserLibrarySelectionForm : Form
 
                 // When adding, destination folders that were never copied are skipped, so no paths
                 // are registered for them.
-                if (bToAdd == true && !Directory.Exists(destFullPath))
+                if (bToAdd && !Directory.Exists(destFullPath))
                     continue;
 
 
@@ -716,7 +714,6 @@ public partial class UserLibrarySelectionForm : Form
     private void buttonOk_Click(object sender, EventArgs e)
     {
       
-        int listBoxSelectedIndex = listBoxLibraries.SelectedIndex;
         // The paths registered for the previously selected library are removed before the new
         // selection is stored and copied.
         AddRemoveTextureOrSoundPath(this.userLibraryThatWasSelected, false);
@@ -985,7 +982,7 @@ public partial class UserLibrarySelectionForm : Form
 
             ProcessStartInfo StartInfo = new ProcessStartInfo();
             StartInfo.FileName = "explorer";
-            StartInfo.Arguments = string.Format(@"{0}", path);
+            StartInfo.Arguments = path;
             StartInfo.UseShellExecute = true;
             Process start = new Process();
             start.StartInfo = StartInfo;
